@@ -1,5 +1,9 @@
 // Plays Unity's part: builds a scene, runs frames over it and prints what the components did.
 using System;
+using System.Collections.Generic;
+using System.Threading;
+using Legacy.Wellezo.Dravalin;
+using Legacy.Wellezo.Dravalin.ZMiniJSON;
 using UnityEngine;
 
 public static class Program
@@ -49,5 +53,29 @@ public static class Program
 			Transform item = gridObject.transform.GetChild(i);
 			Console.WriteLine("Grid " + item.name + " at " + item.localPosition);
 		}
+	
+		DRAVALINComponent.Initialize();
+		WellezoUsersession session = new WellezoUsersession(ZDKSNID.Facebook, WellezoConstants.AppId);
+		session.Zid = 1001;
+		session.PlayerId = "p1001";
+		session.SessionToken = "example-token";
+		DapiClientV2.Singleton.SetToUserContext(session);
+
+		string joined = null;
+		string experiment = null;
+		WellezoConversationManager.Join("lobby", "1001", null, null, null, null, null, null, null, "20", null, null, null, (data, error) => {
+			joined = error ?? Json.Serialize(data);
+		});
+		WellezoExperimentManager.Singleton.GetExperimentStatus("new_shop", callback: (data, error) => {
+			experiment = error ?? data;
+		});
+		DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+		while ((joined == null || experiment == null) && DateTime.UtcNow < deadline)
+		{
+			PlayerLoop.RunFrame();
+			Thread.Sleep(10);
+		}
+		Console.WriteLine("Conversation.join answered: " + (joined ?? "(no answer)"));
+		Console.WriteLine("experiment.get answered: " + (experiment ?? "(no answer)"));
 	}
 }

@@ -73,9 +73,72 @@ namespace UnityEngine
 		}
 	}
 
+	public enum RuntimePlatform
+	{
+		OSXEditor,
+		IPhonePlayer,
+		Android,
+		LinuxPlayer,
+	}
+
 	public static class Application
 	{
 		public static bool isPlaying { get; internal set; }
+		public static bool isEditor = false;
+		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+	}
+
+	public static class SystemInfo
+	{
+		public static string deviceModel = "Stand-in device";
+		public static string operatingSystem = Environment.OSVersion.ToString();
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Console.WriteLine(message);
+		}
+	}
+
+	/// <summary>
+	/// The player's preferences, kept in memory.
+	/// </summary>
+	public static class PlayerPrefs
+	{
+		private static readonly Dictionary<string, object> sValues = new Dictionary<string, object>();
+
+		public static int GetInt(string key, int defaultValue)
+		{
+			object value;
+			return sValues.TryGetValue(key, out value) && value is int ? (int)value : defaultValue;
+		}
+
+		public static void SetInt(string key, int value)
+		{
+			sValues[key] = value;
+		}
+
+		public static string GetString(string key, string defaultValue)
+		{
+			object value;
+			return sValues.TryGetValue(key, out value) && value is string ? (string)value : defaultValue;
+		}
+
+		public static void SetString(string key, string value)
+		{
+			sValues[key] = value;
+		}
+
+		public static void DeleteKey(string key)
+		{
+			sValues.Remove(key);
+		}
+
+		public static void Save()
+		{
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

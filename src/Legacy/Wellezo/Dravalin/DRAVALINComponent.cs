@@ -188,7 +188,7 @@ namespace Legacy.Wellezo.Dravalin
 			// This guard makes SetUp run only once per component.
 			if (dravalin == null)
 			{
-				dravalin = new DRAVALIN(this, DRAVALINConfig);
+				dravalin = (DRAVALIN)Activator.CreateInstance(DRAVALINType, this, DRAVALINConfig);
 				dravalin.SetUp();
 			}
 		}
