@@ -85,6 +85,15 @@ public class DapiTests
 		DapiClientV2.Singleton.CallsLost -= onLost;
 		Assert.Equal(new[] { "kept Network failure", "kept2 Network failure" }, errors.Skip(1));
 		Assert.Equal(new[] { "saved2" }, lost);
+
+		using (GameServer server = Sdk.Start())
+		{
+			Sdk.RunUntil(() => Sdk.DapiCalls(server).Count == 1);
+			JsonNode milestone = Sdk.DapiCalls(server)[0];
+			Assert.Equal("track.logMilestone", (string)milestone["method"]);
+			Assert.Equal("saved", (string)milestone["params"]["milestone"]);
+			Assert.Equal("2", (string)milestone["params"]["value"]);
+		}
 	}
 
 	[Fact]

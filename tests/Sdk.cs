@@ -72,4 +72,14 @@ public static class Sdk
 	{
 		return server.Requests.Where(r => r.Path == "/").SelectMany(r => r.Json["calls"].AsArray()).ToList();
 	}
+
+	/// <summary>
+	/// Plays the device: answers the callback key of the last bridge call to this method, as the native plugin would.
+	/// </summary>
+	public static void DeviceAnswers(string method, string data, string error = null)
+	{
+		AndroidJavaObject.JavaCall call = AndroidJavaObject.Calls.Last(c => c.Method == method);
+		JsonObject message = new JsonObject { ["callbackKey"] = (string)call.Args.Last(), ["data"] = data == null ? null : JsonNode.Parse(data), ["error"] = error };
+		GameObject.Find("WellezoUnityCallbacks").SendMessage("NativeCallback", message.ToJsonString());
+	}
 }

@@ -148,5 +148,23 @@ namespace UnityEngine
 		{
 			return Math.Max(a, b);
 		}
+
+		public static float Clamp01(float value)
+		{
+			return Math.Min(1f, Math.Max(0f, value));
+		}
+	}
+
+	public static class Random
+	{
+		private static readonly System.Random sRandom = new System.Random();
+
+		/// <summary>
+		/// A value from min up to, not including, max.
+		/// </summary>
+		public static float Range(float min, float max)
+		{
+			return min + (float)sRandom.NextDouble() * (max - min);
+		}
 	}
 }

@@ -25,6 +25,7 @@ namespace Legacy.Wellezo.Dravalin
 			KeyStore = WellezoUserKeyStore.Singleton = new WellezoUserKeyStore();
 			SessionManager = WellezoUsersessionManager.Singleton = new WellezoUsersessionManager();
 			WellezoExperimentManager.Initialize(Dapi);
+			WellezoTrack.Initialize(Dapi);
 		}
 	}
 }

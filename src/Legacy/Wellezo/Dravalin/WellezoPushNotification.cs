@@ -247,7 +247,7 @@ using System.Collections.Generic;
 			body.Add("token", deviceToken);
 			body.Add("device_id", deviceId);
 			body.Add("product_id", productId);
-			body.Add("platform", WellezoConstants.PNClientPlatform);
+			body.Add("platform", string.IsNullOrEmpty(transport) ? WellezoConstants.PNClientPlatform : transport);
 			string path = string.Format("channel/pn/id/{0}", zid);
 			// A PUT to channel/pn/id/{zid} on the messaging service, so the device is registered
 			// under the session zid. The return value is the debug text kept for inspection.

@@ -14,6 +14,10 @@ namespace Legacy.Wellezo.Dravalin
 		public void AddSession(WellezoUsersession session)
 		{
 			mSessions[session.SnId] = session;
+			if (!string.IsNullOrEmpty(session.UserId))
+			{
+				WellezoAuth.NetworkMapForUser(session.UserId, session.SnId);
+			}
 		}
 
 		/// <summary>
