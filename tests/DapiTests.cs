@@ -143,8 +143,8 @@ public class DapiTests
 			Sdk.RunUntil(() => status != null && exists != null);
 
 			List<JsonNode> calls = Sdk.DapiCalls(server);
-			Assert.Equal("{\"experimentName\":\"exp\",\"clientId\":3,\"overrideSnid\":\"24\"}", calls[0]["params"].ToJsonString());
-			Assert.Equal("{\"experimentName\":\"exp\"}", calls[1]["params"].ToJsonString());
+			Assert.Equal("{\"experimentName\":\"exp\",\"clientId\":3,\"overrideSnid\":\"24\"}", calls.Single(c => (string)c["method"] == "experiment.exists")["params"].ToJsonString());
+			Assert.Equal("{\"experimentName\":\"exp\"}", calls.Single(c => (string)c["method"] == "experiment.get")["params"].ToJsonString());
 			Assert.Equal("42", status);
 		}
 	}
