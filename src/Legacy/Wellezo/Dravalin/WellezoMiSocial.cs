@@ -99,6 +99,7 @@ public class WellezoMiSocial
     WellezoAuth.OnLogoutExcept += LogoutExcept;
     channels[ZDKSNID.Facebook] = new WellezoMiSocialFacebook();
     channels[ZDKSNID.Google] = new WellezoMiSocialGooglePlay();
+    channels[ZDKSNID.WellezoWithFriends] = new WellezoMiSocialWFN();
     loginAttempted = false;
 
     // Only networks that have achievements but no login are loaded here. The others load
@@ -217,7 +218,7 @@ public class WellezoMiSocial
             session.Gated = false;
             reqCb();
         };
-        WellezoAuth.GetPlayerIds(data, populated, errCb);
+        GetPlayerIds(data, populated, errCb);
     }
 
     /// <summary>
@@ -456,9 +457,8 @@ public class WellezoMiSocial
                 // the later one wins.
                 string playerId = isAppUser ? fdata["playerId"] : friend.Key;
                 var outdict = isAppUser ? AppFriends : NonAppFriends;
-                // The cap check uses greater-than, so a list can grow to kMaxFriendsToCache + 1
-                // entries before further friends are skipped.
-                if (outdict.Count > kMaxFriendsToCache)
+                // A list holds at most kMaxFriendsToCache entries; further friends are skipped.
+                if (outdict.Count >= kMaxFriendsToCache)
                 {
                     continue;
                 }
@@ -529,7 +529,7 @@ public class WellezoMiSocial
                     // that also carry "installed" are re-keyed by zid here for the player id
                     // lookup, and since the nodes are shared, the lookup's results land in data.
                     var accountless = KeyOnAndFilterBy(data, "zid", "installed");
-                    CallBatched(PlayerIdGetLimit, accountless, WellezoAuth.GetPlayerIds, complete, fail);
+                    CallBatched(PlayerIdGetLimit, accountless, GetPlayerIds, complete, fail);
                 }, fail);
         }
         else

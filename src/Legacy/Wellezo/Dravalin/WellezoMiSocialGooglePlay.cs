@@ -80,7 +80,7 @@ namespace Legacy.Wellezo.Dravalin
 
         public static bool CouldConnect()
         {
-                string loggedOutId = Preferences.GetString("gameCenterLoggedOutId", string.Empty);
+                string loggedOutId = Preferences.GetString("googlePlayLoggedOutId", string.Empty);
                 return (Social.localUser != null && Social.localUser.authenticated && !staleConnection && Social.localUser.id == loggedOutId);
         }
 
@@ -332,8 +332,6 @@ namespace Legacy.Wellezo.Dravalin
 
                 Preferences.SetInt(kLoginState, (int)PreferenceLoginState.Login_Enable);
 
-                DRAVALINComponent.Singleton.CallbackComplete(callbackId);
-
                 WellezoUsersession session = WellezoUsersessionManager.Singleton.GetSession(ZDKSNID.Google, true);
                 if (session != null)
                 {
@@ -394,8 +392,12 @@ namespace Legacy.Wellezo.Dravalin
         {
                 if (!Connected)
                 {
+                    callback(false);
                     return;
                 }
+
+                RaiseGooglePlayAchievementsReset();
+                callback(true);
         }
 
         System.Collections.IEnumerator WaitForRequest(HTTP.Request wwwRequest, System.Action<HTTP.Request> callback)
