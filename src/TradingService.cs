@@ -47,7 +47,7 @@ public class TradingService
 	private const string STATS_CLASS = "auction";
 
 	private const int SUCCESS_CODE_MIN = 200;
-	private const int SUCCESS_CODE_MAX = 300;
+	private const int SUCCESS_CODE_MAX = 299;
 
 	//Generic Search Keys
 	public static string SEARCH_QUERY_KEY = "queryId";
@@ -138,6 +138,8 @@ public class TradingService
 		if (_cacheData == null)
 		{
 			_cacheData = new TradingCache();
+			SchedulePendingCreations();
+			SchedulePendingCollections();
 		}
 	}
 
@@ -622,8 +624,8 @@ public class TradingService
 		zidsPostData["params"] = queryParams;
 
 		// A page is processed until the search reports completion, even if results remain. A
-		// search that is not finished runs again with the same search object. Results are watched
-		// only once, when the search ends.
+		// search that is not finished goes on with the search for the next page. Results are
+		// watched only once, when the search ends.
 		Action<HTTP.Response> success = delegate(HTTP.Response response) {
 			Dictionary<string, object> data = ExtractDataFromResponse(response);
 			if (data != null)
@@ -657,7 +659,7 @@ public class TradingService
 			else
 			{
 				//We are continuing the search since we still need to find potential results
-				this.Search(search, onFailure);
+				this.Search(nextSearch, onFailure);
 			}
 		};
 		Action<HTTP.Response> failure = delegate(HTTP.Response response) {
@@ -893,7 +895,7 @@ public class TradingService
 				else
 				{
 					HTTP.Response rr = r.response;
-					// Statuses from 200 to 300 inclusive reach the success callback. A null
+					// Statuses from 200 to 299 inclusive reach the success callback. A null
 					// response or any status outside that range goes to the failure callback.
 					if (rr == null || rr.status < SUCCESS_CODE_MIN || rr.status > SUCCESS_CODE_MAX)
 					{
