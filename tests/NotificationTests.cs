@@ -18,7 +18,12 @@ public class NotificationTests
 		using (GameServer server = Sdk.Start())
 		{
 			PlayerPrefs.DeleteKey("app_first_fire");
+			int before = BridgeCalls("_GetDefaultArgsFromNativeCode");
 			WellezoInstalltracker tracker = WellezoInstalltracker.Singleton;
+			if (BridgeCalls("_GetDefaultArgsFromNativeCode") == before)
+			{
+				tracker.FirstLaunch();
+			}
 			Sdk.DeviceAnswers("_GetDefaultArgsFromNativeCode", "{\"data\": {\"advertisingId\": \"ad-1\"}}");
 			Sdk.RunUntil(() => PlayerPrefs.GetInt("app_first_fire", 0) == 1);
 
@@ -43,6 +48,33 @@ public class NotificationTests
 			Assert.Equal("networkMap", (string)map["userAction"]);
 			Assert.Equal((int)ZDKSNID.Google, (int)map["gameNetworkId"]);
 			Assert.Equal("g-77", (string)map["gameNetworkUserId"]);
+		}
+	}
+
+	[Fact]
+	public void InstallTrackerReportsAdClicksConversionsAndTheAndroidId()
+	{
+		using (GameServer server = Sdk.Start())
+		{
+			PlayerPrefs.SetInt("app_first_fire", 1);
+			PlayerPrefs.DeleteKey("installTracker.adNetworkConfirmDownload");
+			WellezoInstalltracker.Singleton.ReportAdClick(7, "Farm", "feed", "aff", "banner", "spring");
+			Sdk.DeviceAnswers("_GetDefaultArgsFromNativeCode", "{}");
+			WellezoInstalltracker.Singleton.AdNetworkConfirmDownload();
+			Sdk.DeviceAnswers("_GetDefaultArgsFromNativeCode", "{}");
+			Sdk.RunUntil(() => PlayerPrefs.GetInt("installTracker.adNetworkConfirmDownload", 0) == 1 && server.Requests.Count == 2);
+			WellezoInstalltracker.Singleton.AdNetworkConfirmDownload();
+			WellezoInstalltracker.FetchAndroidId();
+			Sdk.DeviceAnswers("GetAndroidId", "{\"data\": \"android-1\"}");
+
+			Assert.Equal("android-1", WellezoInstalltracker.AndroidId);
+			List<JsonNode> calls = Sdk.DapiCalls(server);
+			Assert.Equal(2, calls.Count);
+			JsonNode click = calls.Single(c => (string)c["method"] == "installtracker.publish")["params"];
+			Assert.Equal("AdClick", (string)click["userAction"]);
+			Assert.Equal(7, (int)click["targetGameId"]);
+			Assert.Equal("spring", (string)click["campaign"]);
+			Assert.Equal("conversion", (string)calls.Single(c => (string)c["method"] == "installTracker.adNetworkOptimize")["params"]["userAction"]);
 		}
 	}
 

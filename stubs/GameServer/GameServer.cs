@@ -74,47 +74,49 @@ public class GameServer : IDisposable
 	{
 		while (mListener.IsListening)
 		{
-			HttpListenerContext context;
 			try
 			{
-				context = mListener.GetContext();
+				Answer(mListener.GetContext());
 			}
 			catch (Exception)
 			{
-				return;
 			}
-			Seen seen = new Seen();
-			seen.Method = context.Request.HttpMethod;
-			seen.Path = context.Request.Url.AbsolutePath;
-			seen.Query = context.Request.Url.Query;
-			seen.Headers = context.Request.Headers.AllKeys.ToDictionary(k => k, k => context.Request.Headers[k]);
-			using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
-			{
-				seen.Body = reader.ReadToEnd();
-			}
-			lock (mRequests)
-			{
-				mRequests.Add(seen);
-			}
-			Console.WriteLine(seen.Method + " " + seen.Path + seen.Query + " " + seen.Body);
-
-			int status = 200;
-			string body;
-			try
-			{
-				body = seen.Method == "POST" && seen.Path == "/" ? AnswerBatch(seen) : AnswerRest(seen, out status);
-			}
-			catch (Exception e)
-			{
-				status = 400;
-				body = "{\"error\": " + JsonValue.Create(e.Message).ToJsonString() + "}";
-			}
-			byte[] bytes = Encoding.UTF8.GetBytes(body);
-			context.Response.StatusCode = status;
-			context.Response.ContentType = "application/json";
-			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-			context.Response.Close();
 		}
+	}
+
+	private void Answer(HttpListenerContext context)
+	{
+		Seen seen = new Seen();
+		seen.Method = context.Request.HttpMethod;
+		seen.Path = context.Request.Url.AbsolutePath;
+		seen.Query = context.Request.Url.Query;
+		seen.Headers = context.Request.Headers.AllKeys.ToDictionary(k => k, k => context.Request.Headers[k]);
+		using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+		{
+			seen.Body = reader.ReadToEnd();
+		}
+		lock (mRequests)
+		{
+			mRequests.Add(seen);
+		}
+		Console.WriteLine(seen.Method + " " + seen.Path + seen.Query + " " + seen.Body);
+
+		int status = 200;
+		string body;
+		try
+		{
+			body = seen.Method == "POST" && seen.Path == "/" ? AnswerBatch(seen) : AnswerRest(seen, out status);
+		}
+		catch (Exception e)
+		{
+			status = 400;
+			body = "{\"error\": " + JsonValue.Create(e.Message).ToJsonString() + "}";
+		}
+		byte[] bytes = Encoding.UTF8.GetBytes(body);
+		context.Response.StatusCode = status;
+		context.Response.ContentType = "application/json";
+		context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+		context.Response.Close();
 	}
 
 	private JsonNode Reply(string key)
