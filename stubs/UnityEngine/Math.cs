@@ -69,8 +69,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 identity { get { return new Matrix4x4(); } }
-
 		public static Matrix4x4 TS(Vector3 position, Vector3 scale)
 		{
 			Matrix4x4 result = new Matrix4x4();

@@ -85,10 +85,6 @@ namespace UnityEngine
 		internal readonly List<Component> mComponents = new List<Component>();
 		private bool mActiveSelf = true;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -98,9 +94,6 @@ namespace UnityEngine
 
 		public Transform transform { get; private set; }
 		public bool isStatic { get; set; }
-		public GameObject gameObject { get { return this; } }
-
-		public bool activeSelf { get { return mActiveSelf; } }
 
 		public bool activeInHierarchy
 		{
