@@ -84,26 +84,17 @@ namespace Legacy.Wellezo.Dravalin.GuildsModelV2
 	/// <summary>
 	/// A player's place in a guild: its roles, attributes and currencies there.
 	/// </summary>
-	public class GuildMembershipDataModel : ILoadJson
+	public class GuildMembershipDataModel : PlayerDataModel
 	{
-		public string PlayerId;
-		public string GuildId;
 		public List<string> Roles;
-		public Dictionary<string, object> Attributes;
-		public Dictionary<string, long> Currencies;
 
-		public bool LoadJson(object json)
+		public override bool LoadJson(object json)
 		{
-			Dictionary<string, object> data = json as Dictionary<string, object>;
-			if (data == null)
+			if (!base.LoadJson(json))
 			{
 				return false;
 			}
-			PlayerId = data.GetOrDefault("playerId", (string)null);
-			GuildId = data.GetOrDefault("guildId", (string)null);
-			Roles = data.GetList<string>("roles");
-			Attributes = data.GetDictionary("attributes");
-			Currencies = DataModelHelpers.ConvertDictionaryValuesToLong(data.GetDictionary("currencies"));
+			Roles = ((Dictionary<string, object>)json).GetList<string>("roles");
 			return true;
 		}
 	}
@@ -148,7 +139,7 @@ namespace Legacy.Wellezo.Dravalin.GuildsModelV2
 		public Dictionary<string, long> Currencies;
 		public Dictionary<string, object> Meta;
 
-		public bool LoadJson(object json)
+		public virtual bool LoadJson(object json)
 		{
 			Dictionary<string, object> data = json as Dictionary<string, object>;
 			if (data == null)
