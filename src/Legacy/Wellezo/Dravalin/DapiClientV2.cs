@@ -155,6 +155,7 @@ namespace Legacy.Wellezo.Dravalin
 		{
 			Dictionary<string, int> lost = new Dictionary<string, int>();
 			DapiResponse failure = new DapiResponse("Network failure", "network", null);
+			long retryTime = Now() + kRetryDelayMilliseconds;
 			foreach (DapiCallV2 call in calls)
 			{
 				if (string.IsNullOrEmpty(call.Category))
@@ -170,7 +171,7 @@ namespace Legacy.Wellezo.Dravalin
 				}
 				else
 				{
-					call.NextRetryTimeStamp = Now() + kRetryDelayMilliseconds;
+					call.NextRetryTimeStamp = retryTime;
 					mQueue.Add(call);
 				}
 			}
