@@ -30,10 +30,11 @@ public class MeshCombineUtility
 		{
 			Mesh mesh = instance.mesh;
 			int offset = vertices.Count;
+			Matrix4x4 normalTransform = instance.transform.inverse.transpose;
 			for (int v = 0; v < mesh.vertexCount; v++)
 			{
 				vertices.Add(instance.transform.MultiplyPoint3x4(mesh.vertices[v]));
-				normals.Add(v < mesh.normals.Length ? instance.transform.MultiplyVector(mesh.normals[v]) : Vector3.zero);
+				normals.Add(v < mesh.normals.Length ? normalTransform.MultiplyVector(mesh.normals[v]).normalized : Vector3.zero);
 				uv.Add(v < mesh.uv.Length ? mesh.uv[v] : new Vector2());
 				uv2.Add(v < mesh.uv2.Length ? mesh.uv2[v] : new Vector2());
 			}

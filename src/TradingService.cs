@@ -802,7 +802,8 @@ public class TradingService
 	}
 
 	/// <summary>
-	/// The callbacks remove entries from pendingCreateOffers. Unlike PostOffer, no create-failure
+	/// The callbacks remove entries from pendingCreateOffers. As in PostOffer, success adds the offer
+	/// only while it is still pending, so it is not added twice. Unlike PostOffer, no create-failure
 	/// notification is sent here.
 	/// </summary>
 	private void RePostPendingCreateOffers()
@@ -816,8 +817,11 @@ public class TradingService
 			data[STYLE_KEY] = STYLE_VALUE;
 
 			Action<HTTP.Response> success = delegate(HTTP.Response response) {
-				_cacheData.pendingCreateOffers.Remove(offer.id);
-				AddOffer(offer);
+				if (_cacheData.pendingCreateOffers.ContainsKey(offer.id))
+				{
+					_cacheData.pendingCreateOffers.Remove(offer.id);
+					AddOffer(offer);
+				}
 			};
 			Action<HTTP.Response> failure = delegate(HTTP.Response response) {
 				LogFailedResponse(response, "CreateOffer");

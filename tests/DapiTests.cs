@@ -17,6 +17,8 @@ public class DapiTests
 			Assert.NotNull(GameObject.Find("DRAVALIN"));
 			Assert.Same(Sdk.Config, DRAVALINComponent.DRAVALINConfig);
 			Assert.Equal(typeof(Sdk.TestDravalin), DRAVALINComponent.DRAVALINType);
+			Assert.NotNull(Sdk.TestDravalin.Created);
+			Assert.Same(DRAVALINComponent.Singleton, Sdk.TestDravalin.Created.Component);
 
 			int frames = 0;
 			Action count = () => frames++;
@@ -119,15 +121,20 @@ public class DapiTests
 		using (GameServer server = Sdk.Start())
 		{
 			SortedDictionary<string, object> locales = new SortedDictionary<string, object>();
+			string culture = WellezoConstants.LocaleCode;
+			WellezoConstants.LocaleCode = "pt-BR";
+			typeof(ZLocManager).GetField("sInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			WellezoConversationManager.AddMessageToConversation("c1", "device", null, "", null, null, true, (data, err) => locales["device"] = data["profanityFilterLocales"]);
+			WellezoConstants.LocaleCode = culture;
 			foreach (string locale in new[] { "pt_BR", "xx_YY", "" })
 			{
 				ZLocManager.Instance.Locale = locale;
 				WellezoConversationManager.AddMessageToConversation("c1", locale, null, "", null, null, true, (data, err) => locales[(string)data["text"]] = data["profanityFilterLocales"]);
 			}
 			WellezoConversationManager.AddMessageToConversation("c1", "off", null, "", null, null, false, (data, err) => locales["off"] = data.ContainsKey("profanityFilterLocales"));
-			Sdk.RunUntil(() => locales.Count == 4);
+			Sdk.RunUntil(() => locales.Count == 5);
 
-			Assert.Equal("=all,off=False,pt_BR=pt,xx_YY=all", string.Join(",", locales.Select(l => l.Key + "=" + l.Value)));
+			Assert.Equal("=all,device=pt,off=False,pt_BR=pt,xx_YY=all", string.Join(",", locales.Select(l => l.Key + "=" + l.Value)));
 		}
 	}
 

@@ -49,6 +49,9 @@ public class EngineComponentTests
 		Material sand = new Material("Sand");
 		GameObject a = Child(combiner.gameObject, new Vector3(0, 0, 0), Quad(1), rock);
 		GameObject b = Child(combiner.gameObject, new Vector3(3, 0, 0), Quad(1), sand);
+		b.transform.localScale = new Vector3(1, 1, 2);
+		GameObject hidden = Child(combiner.gameObject, Vector3.zero, Quad(1), new Material("Hidden"));
+		hidden.SetActive(false);
 
 		combiner.Combine();
 
@@ -56,6 +59,8 @@ public class EngineComponentTests
 		Assert.Equal("Combined Mesh", mesh.name);
 		Assert.Equal(8, mesh.vertexCount);
 		Assert.Equal(4f, mesh.vertices[5].x);
+		Assert.Equal(1f, mesh.normals[5].z);
+		Assert.True(hidden.GetComponent<Renderer>().enabled);
 		Assert.Equal(2, mesh.subMeshCount);
 		Assert.Equal(new int[] { 4, 5, 6 }, mesh.GetTriangles(1));
 		Assert.False(a.GetComponent<Renderer>().enabled);

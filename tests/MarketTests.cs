@@ -201,10 +201,13 @@ public class MarketTests
 		using (GameServer server = Sdk.Start("{" + Reply("POST", "player/p1001/market/o1/reward", 500, "{\"error_data\": {}}") + "}"))
 		{
 			TradingService market = Market();
+			WellezoHttpCall[] earlier = DRAVALINComponent.Singleton.GetComponentsInChildren<WellezoHttpCall>();
 			market.PostOffer(Offer("o1", "p1001"), null, null);
 			SVEngineNotifications.SendGameDidLoad();
-			Sdk.RunUntil(() => market.CacheData.allOffers.ContainsKey("o1") && server.Requests.Count == 2);
+			WellezoHttpCall[] sent = DRAVALINComponent.Singleton.GetComponentsInChildren<WellezoHttpCall>().Except(earlier).ToArray();
+			Sdk.RunUntil(() => sent.All(call => call == null));
 			Assert.Equal(2, server.Requests.Count(r => r.Method == "PUT"));
+			Assert.Single(market.CacheData.zidToOfferList["p1001"]);
 
 			bool failed = false;
 			market.CollectOffer(market.CacheData.allOffers["o1"], null, (offer, error) => failed = true);

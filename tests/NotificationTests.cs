@@ -66,6 +66,7 @@ public class NotificationTests
 			WellezoInstalltracker.Singleton.AdNetworkConfirmDownload();
 			WellezoInstalltracker.FetchAndroidId();
 			Sdk.DeviceAnswers("GetAndroidId", "{\"data\": \"android-1\"}");
+			Sdk.DeviceAnswers("GetAndroidId", "{\"data\": \"android-2\"}");
 
 			Assert.Equal("android-1", WellezoInstalltracker.AndroidId);
 			List<JsonNode> calls = Sdk.DapiCalls(server);

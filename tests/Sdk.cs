@@ -16,8 +16,11 @@ public static class Sdk
 {
 	public class TestDravalin : DRAVALIN
 	{
+		public static TestDravalin Created;
+
 		public TestDravalin(DRAVALINComponent component, Dictionary<string, object> config) : base(component, config)
 		{
+			Created = this;
 		}
 	}
 

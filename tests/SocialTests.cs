@@ -29,6 +29,7 @@ public class SocialTests
 		Social.localUser.authenticated = false;
 		Preferences.DeleteKey("wfnEmail");
 		Preferences.SetString("zidsMap", zidMap);
+		((System.Collections.IDictionary)typeof(WellezoMiSocial).GetField("sZidMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		WellezoMiSocial.Reset();
 		WellezoMiSocial.InitializeWithZLiveAppId("zlive");
 		return server;
@@ -97,7 +98,7 @@ public class SocialTests
 			WellezoMiSocial.Login(() => outcome = "done");
 			Sdk.RunUntil(() => AndroidJavaObject.Calls.Count(c => c.Method == "_GetGoogleAuthToken") > asked);
 			Sdk.DeviceAnswers("_GetGoogleAuthToken", "{\"data\": \"google-token\"}");
-			Sdk.RunUntil(() => WellezoMiSocial.PlayerName != null);
+			Sdk.RunUntil(() => WellezoMiSocial.PlayerName != null && outcome == "done");
 
 			WellezoUsersession session = WellezoUsersessionManager.Singleton.GetSession(ZDKSNID.Google, true);
 			Assert.Equal(4004, session.Zid);
@@ -198,8 +199,12 @@ public class SocialTests
 		{
 			Social.localUser.authenticated = true;
 			Social.Achievements.Clear();
-			Outcome(id => WellezoMiSocial.AcquireUserSession(ZDKSNID.Google, () => DRAVALINComponent.Singleton.CallbackComplete(id), () => DRAVALINComponent.Singleton.CallbackError(id)));
-			WellezoUsersessionManager.Singleton.AddSession(Sdk.Session(ZDKSNID.Google));
+			WellezoUsersession google = Sdk.Session(ZDKSNID.Google);
+			google.Suspended = true;
+			WellezoUsersessionManager.Singleton.AddSession(google);
+			List<bool> resumed = new List<bool>();
+			Assert.Equal("ok", Outcome(id => WellezoMiSocial.AcquireUserSession(ZDKSNID.Google, () => { resumed.Add(!google.Suspended); DRAVALINComponent.Singleton.CallbackComplete(id); }, () => DRAVALINComponent.Singleton.CallbackError(id))));
+			Assert.Equal(new[] { true }, resumed);
 			bool reset = false;
 			Action onReset = () => reset = true;
 			WellezoMiSocialGooglePlay.OnGooglePlayAchievementsReset += onReset;

@@ -36,6 +36,15 @@ namespace UnityEngine
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
 
+		public Vector3 normalized
+		{
+			get
+			{
+				float length = (float)Math.Sqrt(x * x + y * y + z * z);
+				return length > 1e-5f ? this * (1f / length) : zero;
+			}
+		}
+
 		public static Vector3 operator +(Vector3 a, Vector3 b)
 		{
 			return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -116,6 +125,19 @@ namespace UnityEngine
 				for (int i = 0; i < 16; i++)
 				{
 					result[i / 4, i % 4] = values[i];
+				}
+				return result;
+			}
+		}
+
+		public Matrix4x4 transpose
+		{
+			get
+			{
+				Matrix4x4 result = new Matrix4x4();
+				for (int i = 0; i < 16; i++)
+				{
+					result[i % 4, i / 4] = this[i / 4, i % 4];
 				}
 				return result;
 			}

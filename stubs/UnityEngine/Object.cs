@@ -24,7 +24,7 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{
-				foreach (Component child in go.GetComponentsInChildren<Transform>())
+				foreach (Component child in go.GetComponentsInChildren<Transform>(true))
 				{
 					if (child.gameObject != go)
 					{
@@ -127,14 +127,14 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public T[] GetComponentsInChildren<T>()
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			List<T> found = new List<T>();
-			Collect(found);
+			Collect(found, includeInactive);
 			return found.ToArray();
 		}
 
-		private void Collect<T>(List<T> found)
+		private void Collect<T>(List<T> found, bool includeInactive)
 		{
 			foreach (Component component in mComponents)
 			{
@@ -145,7 +145,11 @@ namespace UnityEngine
 			}
 			for (int i = 0; i < transform.childCount; i++)
 			{
-				transform.GetChild(i).gameObject.Collect(found);
+				GameObject child = transform.GetChild(i).gameObject;
+				if (includeInactive || child.activeInHierarchy)
+				{
+					child.Collect(found, includeInactive);
+				}
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace Legacy.Wellezo.Dravalin
 
 		private ZLocManager()
 		{
-			Locale = WellezoConstants.LocaleCode;
+			Locale = WellezoConstants.LocaleCode.Replace('-', '_');
 		}
 
 		public string Locale { get; set; }
