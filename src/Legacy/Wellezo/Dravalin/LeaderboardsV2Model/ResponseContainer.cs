@@ -30,14 +30,7 @@ namespace Legacy.Wellezo.Dravalin.LeaderboardsV2Model
 	/// <summary>
 	/// Data kept as the service sent it.
 	/// </summary>
-	public class GenericDataModel : ILoadJson
+	public class GenericDataModel : GuildsModelV2.GenericDataModel
 	{
-		public object Data;
-
-		public bool LoadJson(object json)
-		{
-			Data = json;
-			return true;
-		}
 	}
 }
