@@ -134,11 +134,11 @@ namespace Legacy.Wellezo.Dravalin
             gameTitle="FarmVille: Tropic Escape";
             bundleId="com.wellezo.FarmVilleTropicEscape";
             packageSID="YOUR_PACKAGE_SID";
-            storageUrl="http://api.games.example/storage/v1/app/";
+            storageUrl="https://api.games.example/storage/v1/app/";
             eosEnvironment="production";
             dapiUrl ="https://api.games.example/";
             userkeyLabel = "com.wellezo.zdkunity";
-            seaTradingUrl = "http://trade.api.games.example/trade/v1/app/";
+            seaTradingUrl = "https://trade.api.games.example/trade/v1/app/";
             dnsPollingHost = "api.games.example";
             gameSkuId = "1235";
            
