@@ -65,13 +65,14 @@ public class TradingService
 
 	/// <summary>
 	/// This is read from the current session on every access, so URLs and new offer ids follow a
-	/// session change.
+	/// session change. It is null without a session.
 	/// </summary>
 	public static string PlayerId
 	{
 		get
 		{
-			return DapiClientV2.Singleton.CurrentSessionObject.PlayerId.ToString();
+			WellezoUsersession session = DapiClientV2.Singleton.CurrentSessionObject;
+			return session == null ? null : session.PlayerId.ToString();
 		}
 	}
 
@@ -808,7 +809,7 @@ public class TradingService
 	/// </summary>
 	private void RePostPendingCreateOffers()
 	{
-		foreach (var offerEntry in _cacheData.pendingCreateOffers)
+		foreach (var offerEntry in new List<KeyValuePair<string, TradingOffer>>(_cacheData.pendingCreateOffers))
 		{
 			TradingOffer offer = offerEntry.Value;
 			string url = string.Format(CREATE_OFFER_URL, WellezoConstants.AppId, PlayerId, offer.id);
@@ -993,7 +994,7 @@ public class TradingService
 		if (response != null)
 		{
 			Dictionary<string,object> result = Json.Deserialize(response.Text) as Dictionary<string,object>;
-			if (result != null)
+			if (result != null && result.ContainsKey("error_data"))
 			{
 				formattedErrorData = result["error_data"] as Dictionary<string, object>;
 			}

@@ -218,6 +218,14 @@ public class MarketTests
 			SVEngineNotifications.SendGameDidLoad();
 			Sdk.RunUntil(() => market.CacheData.pendingCollectOffers.Count == 0);
 			Assert.Equal(2, server.Requests.Count(r => r.Path.EndsWith("reward")));
+
+			earlier = DRAVALINComponent.Singleton.GetComponentsInChildren<WellezoHttpCall>();
+			market.PostOffer(Offer("o2", "p1001"), null, null);
+			sent = DRAVALINComponent.Singleton.GetComponentsInChildren<WellezoHttpCall>().Except(earlier).ToArray();
+			DapiClientV2.Singleton.SetToPublic();
+			SVEngineNotifications.SendGameDidLoad();
+			Assert.Empty(market.GetPendingCreateOffers());
+			Sdk.RunUntil(() => sent.All(call => call == null));
 			market.Destroy();
 		}
 	}
@@ -227,7 +235,7 @@ public class MarketTests
 	{
 		using (GameServer server = Sdk.Start("{" + Reply("PUT", "player/p1001/market/bad", 400, "{\"error_data\": {\"code\": 17, \"msg\": \"Too many offers\", \"category\": \"limit\"}}") + ","
 			+ Reply("PUT", "player/p1001/rank/market/ad", 500, "{\"error_data\": {}}") + "," + Reply("POST", "player/p1001/market/c300/claim", 300, "{\"error_data\": {}}") + ","
-			+ Reply("POST", "player/p1001/market/c404/claim", 404, "{\"error_data\": {}}") + "}"))
+			+ Reply("POST", "player/p1001/market/c404/claim", 404, "{\"message\": \"gone\"}") + "}"))
 		{
 			TradingService market = Market();
 			List<TradingOffer> createFailures = new List<TradingOffer>();
