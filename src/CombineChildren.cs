@@ -208,7 +208,10 @@ public class CombineChildren : MonoBehaviour {
 		foreach (MeshFilter filter in filters)
 		{
 			Renderer curRenderer = filter.GetComponent<Renderer>();
-			curRenderer.enabled = true;
+			if(curRenderer != null)
+			{
+				curRenderer.enabled = true;
+			}
 		}
 		
 	}

@@ -43,8 +43,8 @@ public class UIGridCentering : UIGrid
         if (centerVertical)
 		{
 			// Example: 7 visible items, maxPerLine 3, gives 3 lines, so the list shifts up by
-			// cellHeight.
-			float lines = Mathf.Ceil((float)y / (float)maxPerLine);
+			// cellHeight. With maxPerLine 0 every item is on one line.
+			float lines = maxPerLine > 0 ? Mathf.Ceil((float)y / (float)maxPerLine) : 1f;
 			float lines_above_center = Mathf.Max(0f, lines - 1f);
 			vertical_center += lines_above_center * cellHeight * 0.5f;
         }

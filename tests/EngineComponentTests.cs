@@ -212,6 +212,8 @@ public class EngineComponentTests
 		sorted.transform.GetChild(0).name = "Item9";
 		UIGridCentering columns = Grid(3, 2);
 		columns.arrangement = UIGrid.Arrangement.Vertical;
+		UIGridCentering unlimited = Grid(3, 0);
+		unlimited.centerVertical = true;
 
 		PlayerLoop.RunFrame();
 
@@ -221,6 +223,7 @@ public class EngineComponentTests
 		Assert.Equal("0=0,0 1=100,0 2=200,0", Positions(shown));
 		Assert.Equal("9=50,-50 1=0,0 2=100,0", Positions(sorted));
 		Assert.Equal("0=0,0 1=0,-50 2=100,0", Positions(columns));
+		Assert.Equal("0=0,0 1=100,0 2=200,0", Positions(unlimited));
 	}
 
 	[Fact]
