@@ -90,11 +90,16 @@ public class SocialTests
 		{
 			Social.localUser.authenticated = true;
 			Social.localUser.id = "g-1";
-			AndroidPermissionsHelper.Granted.Add(PermissionTypes.GetAccounts);
+			AndroidPermissionsHelper.Granted.Clear();
 			Assert.Equal("ok", Outcome(id => WellezoMiSocial.AcquireUserSession(ZDKSNID.Google, () => DRAVALINComponent.Singleton.CallbackComplete(id), () => DRAVALINComponent.Singleton.CallbackError(id))));
-
-			int asked = AndroidJavaObject.Calls.Count(c => c.Method == "_GetGoogleAuthToken");
 			string outcome = null;
+			WellezoMiSocial.Login(() => outcome = "denied");
+			Sdk.RunUntil(() => outcome != null);
+			Assert.Null(WellezoUsersessionManager.Singleton.GetSession(ZDKSNID.Google, true));
+
+			AndroidPermissionsHelper.Granted.Add(PermissionTypes.GetAccounts);
+			int asked = AndroidJavaObject.Calls.Count(c => c.Method == "_GetGoogleAuthToken");
+			outcome = null;
 			WellezoMiSocial.Login(() => outcome = "done");
 			Sdk.RunUntil(() => AndroidJavaObject.Calls.Count(c => c.Method == "_GetGoogleAuthToken") > asked);
 			Sdk.DeviceAnswers("_GetGoogleAuthToken", "{\"data\": \"google-token\"}");
@@ -109,10 +114,11 @@ public class SocialTests
 			GameServer.Seen profile = server.Requests.Single(r => r.Path == "/plus/v1/people/g-1");
 			Assert.Contains("access_token=google-token", profile.Query);
 
+			Assert.True(WellezoMiSocialGooglePlay.CouldConnect());
 			WellezoMiSocial.Logout(ZDKSNID.Google, () => { }, () => { }, true);
 			Assert.Equal("g-1", Preferences.GetString("googlePlayLoggedOutId", null));
 			Assert.Equal((int)PreferenceLoginState.Login_Optout, Preferences.GetInt("googlePlayDisableAutoLogin", 0));
-			Assert.True(WellezoMiSocialGooglePlay.CouldConnect());
+			Assert.False(WellezoMiSocialGooglePlay.CouldConnect());
 			Preferences.DeleteKey("googlePlayDisableAutoLogin");
 		}
 	}

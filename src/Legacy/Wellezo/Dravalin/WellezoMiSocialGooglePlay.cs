@@ -81,7 +81,7 @@ namespace Legacy.Wellezo.Dravalin
         public static bool CouldConnect()
         {
                 string loggedOutId = Preferences.GetString("googlePlayLoggedOutId", string.Empty);
-                return (Social.localUser != null && Social.localUser.authenticated && !staleConnection && Social.localUser.id == loggedOutId);
+                return (Social.localUser != null && Social.localUser.authenticated && !staleConnection && Social.localUser.id != loggedOutId);
         }
 
         private void GetToken(System.Action<string> callback)
@@ -144,12 +144,17 @@ namespace Legacy.Wellezo.Dravalin
                                     WellezoMisocialBridge.CallStatic("_GetGoogleAuthToken", activityContext, callbackKey);
                                     return;
                                 }
+                                callback(null);
                             });
                     }
                     else
                     {
                         WellezoMisocialBridge.CallStatic("_GetGoogleAuthToken", activityContext, callbackKey);
                     }
+                }
+                else
+                {
+                    callback(null);
                 }
         }
 
@@ -248,7 +253,10 @@ namespace Legacy.Wellezo.Dravalin
                             profilePicHttpCall.ZGCallEncodedPayload(profilePicQuery, string.Empty, "GET", (profilePicRequest) =>
                             {
                                 if (this == null || profilePicRequest == null || profilePicRequest.response == null)
+                                {
+                                    UnityEngine.Object.Destroy(profilePicHttpCall);
                                     return;
+                                }
 
                                 string json = profilePicRequest.response.Text;
                                 var obj = Json.Deserialize(json) as IDictionary;
