@@ -147,11 +147,13 @@ public class DapiTests
 			string exists = null;
 			WellezoExperimentManager.Singleton.GetExperimentStatus("exp", callback: (data, err) => status = data);
 			WellezoExperimentManager.Singleton.ExperimentExists("exp", 3, overrideSnid: "24", callback: (data, err) => exists = data);
-			Sdk.RunUntil(() => status != null && exists != null);
+			WellezoExperimentManager.Singleton.LogGoal("exp", "bought", valueOfTheGoal: "12");
+			Sdk.RunUntil(() => status != null && exists != null && server.Requests.Count == 3);
 
 			List<JsonNode> calls = Sdk.DapiCalls(server);
 			Assert.Equal("{\"experimentName\":\"exp\",\"clientId\":3,\"overrideSnid\":\"24\"}", calls.Single(c => (string)c["method"] == "experiment.exists")["params"].ToJsonString());
 			Assert.Equal("{\"experimentName\":\"exp\"}", calls.Single(c => (string)c["method"] == "experiment.get")["params"].ToJsonString());
+			Assert.Equal("{\"experimentName\":\"exp\",\"goal\":\"bought\",\"value\":\"12\"}", calls.Single(c => (string)c["method"] == "experiment.logGoal")["params"].ToJsonString());
 			Assert.Equal("42", status);
 		}
 	}

@@ -294,8 +294,7 @@ namespace Legacy.Wellezo.Dravalin
 				dapiPayload.Add("zid", zid);
 			}
 			if (valueOfTheGoal != string.Empty) {
-				// The goal value is sent under the key "The".
-				dapiPayload.Add("The", valueOfTheGoal);
+				dapiPayload.Add("value", valueOfTheGoal);
 			}
 			if (overrideAppId != string.Empty) {
 				dapiPayload.Add("overrideAppId", overrideAppId);
