@@ -214,7 +214,7 @@ namespace Legacy.Wellezo.Dravalin
                         if (response.Error)
                         {
                         }
-                        else
+                        else if (userAction == "conversion")
                         {
                             PlayerPrefs.SetInt(kAdNetworkConfirmDownload, 1);
                             PlayerPrefs.Save();

@@ -95,10 +95,8 @@ using System.Collections.Generic;
 						wp8Toast.Add(PushNotificationKeys.kWindowsText1, WellezoConstants.gameTitle);
 						wp8Toast.Add(PushNotificationKeys.kWindowsText2, message);
 						string wp8Json = Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(wp8Toast);
-						// The title and message are joined into this JSON text without escaping,
-						// so a quote or backslash in either one changes the structure of the wns
-						// toast.
-						string toastJson = "{\"visual\":{\"binding\":{\"_attribute\":{\"template\":\"ToastText02\"}, \"text1\":{\"_attribute\":{\"id\":\"1\"},\"_value\":\"" + title + "\"}, \"text2\":{\"_attribute\":{\"id\":\"2\"}, \"_value\":\"" + message + "\"}}}}";
+						// The title and message go into this JSON text as escaped JSON strings.
+						string toastJson = "{\"visual\":{\"binding\":{\"_attribute\":{\"template\":\"ToastText02\"}, \"text1\":{\"_attribute\":{\"id\":\"1\"},\"_value\":" + Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(title ?? string.Empty) + "}, \"text2\":{\"_attribute\":{\"id\":\"2\"}, \"_value\":" + Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(message) + "}}}}";
 						mpnsMessage.Add(PushNotificationKeys.kMessage, wp8Json);
 						wnsMessage.Add(PushNotificationKeys.kMessage, toastJson);
 						windowsBody.Add(PushNotificationKeys.kTransportWP8, mpnsMessage);
@@ -178,11 +176,12 @@ using System.Collections.Generic;
 		public static void RegisterForLocalNotifications() {
 		}
 		/// <summary>
-		/// An empty androidSenderId throws, but a null one passes this check and then fails later
-		/// in RegisterDeviceToken. The callback is stored before the check, so when it throws the
-		/// stored entry is left behind.
+		/// A null or empty androidSenderId throws before the sender id and the callback are stored.
 		/// </summary>
 		public static void RegisterForRemoteNotifications(string androidSenderId = "", BFCallback callback = null, bool isKindle = false) {
+			if (string.IsNullOrEmpty(androidSenderId)) {
+				throw new Exception("Registering for Pushnotfications for Android requires the android senderId");
+			}
 			androidSenderIdPassed = androidSenderId;
 			BFCallback onRegistered = (Dictionary<string, object> data, string errorMessage) => {
 				if (errorMessage != null) {
@@ -201,9 +200,6 @@ using System.Collections.Generic;
 				}
 			};
 			string callbackKey = WellezoCallbackHelper.AddCallbackObjectToCallbackDictionary(onRegistered);
-			if (androidSenderId != null && androidSenderId.Length < 1) {
-				throw new Exception("Registering for Pushnotfications for Android requires the android senderId");
-			}
 			if (isKindle) {
 				_RegisterForADM(androidSenderId, callbackKey);
 			} else {
@@ -212,8 +208,7 @@ using System.Collections.Generic;
 		}
 		/// <summary>
 		/// With no session the callback gets an error and nothing is sent. A null token returns
-		/// without calling the callback at all. A null user key calls the callback and then throws
-		/// as well.
+		/// without calling the callback at all. A null user key calls the callback with an error.
 		/// </summary>
 		private static void RegisterDeviceToken(string deviceToken, BFCallback callback, string transport = null) {
 			if (DapiClientV2.Singleton == null || DapiClientV2.Singleton.CurrentSessionObject == null) {
@@ -233,11 +228,11 @@ using System.Collections.Generic;
 				if (callback != null) {
 					callback(null, error);
 				}
-				throw new Exception(error);
+				return;
 			}
 			string clientId = WellezoConvert.ToStringInvariant((int)WellezoConstants.ClientId);
-			// An empty sender id throws here. That happens when registration was started with a
-			// null id.
+			// An empty sender id throws here; RegisterForRemoteNotifications refuses one before it
+			// is stored.
 			string productId = androidSenderIdPassed == null || androidSenderIdPassed.Length <= 0 ? string.Empty : androidSenderIdPassed;
 			if (productId.Length < 1) {
 				throw new Exception("Android senderId cannot be empty. Probably was dropped from the previous method. Please check.");

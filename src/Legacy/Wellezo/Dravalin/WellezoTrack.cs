@@ -116,10 +116,11 @@ namespace Legacy.Wellezo.Dravalin
 
 			
 			// fire a local event, don't care if there are no subscribers.
-			if (callHandlers != null)
+			WellezoTrackCallHandler handlers = callHandlers;
+			if (handlers != null)
 			{
 				// raise the TrackCall event.
-				callHandlers(name, arguments, category);
+				handlers(name, arguments, category);
 			}
 
 
