@@ -1,4 +1,4 @@
-// Stand-in for the game's native device plugin and the Java VM: the answers a real device would give, set by a run.
+// Stand-in for the game's native device plugin: the answers a real device would give, set by a run.
 public static class SVPlugin
 {
 	public static string Manufacturer = "Unknown";
@@ -18,12 +18,4 @@ public static class SVPlugin
 public static class SVUIHelper
 {
 	public static bool IsTablet = false;
-}
-
-public static class JavaVM
-{
-	public static int AttachCurrentThread()
-	{
-		return 0;
-	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Android bridge: records every call for a run to read; no device answers.
+// Stand-in for Unity's Android bridge: records every call for a run to read; no device answers, and attaching a thread to the Java VM does nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -42,6 +42,14 @@ namespace UnityEngine
 	{
 		public AndroidJavaClass(string className) : base(className)
 		{
+		}
+	}
+
+	public static class AndroidJNI
+	{
+		public static int AttachCurrentThread()
+		{
+			return 0;
 		}
 	}
 }

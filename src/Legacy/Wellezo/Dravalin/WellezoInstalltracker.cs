@@ -41,7 +41,7 @@ namespace Legacy.Wellezo.Dravalin
         // Bridge Android
         private static void _FetchAndroidId(string callbackKey)
         {
-            JavaVM.AttachCurrentThread();
+            AndroidJNI.AttachCurrentThread();
             AndroidJavaObject WellezoInstallTracker = new AndroidJavaObject("com.wellezo.WellezoInstalltracker.WellezoInstalltracker");
             AndroidJavaClass player = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject activity = player.GetStatic<AndroidJavaObject>("currentActivity");
@@ -54,7 +54,7 @@ namespace Legacy.Wellezo.Dravalin
             AndroidJavaClass player = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject activity = player.GetStatic<AndroidJavaObject>("currentActivity");
 
-            JavaVM.AttachCurrentThread();
+            AndroidJNI.AttachCurrentThread();
             WellezoInstallTracker.CallStatic("_GetDefaultArgsFromNativeCode", activity, callbackKey);
         }
         #endregion

@@ -105,7 +105,7 @@ using System.Collections.Generic;
 		private static void _QueueLocalNotification(string localNotificationString) {
 			// The Java call needs the calling thread attached to the VM, so each bridge method
 			// attaches first.
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoLocalNotificationBridge.CallStatic("_QueueLocalNotification", currentActivity, localNotificationString);
 		}
 		private static void _ScheduleNotifications() {
@@ -113,22 +113,22 @@ using System.Collections.Generic;
 		private static void _DonotDisturb(string startTime, string endTime) {
 		}
 		private static void _ClearNotifications() {
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoLocalNotificationBridge.CallStatic("_ClearNotifications", currentActivity);
 		}
 		private static void _CancelAllLocalNotifications() {
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoLocalNotificationBridge.CallStatic("_CancelAllLocalNotifications", currentActivity);
 		}
 		/// <summary>
 		/// The ids go to the bridge as one string and are not parsed or checked here.
 		/// </summary>
 		private static void _CancelLocalNotifications(string ids) {
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoLocalNotificationBridge.CallStatic("_CancelLocalNotifications", currentActivity, ids);
 		}
 		private static void _EnableBadging(bool enable) {
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoLocalNotificationBridge.CallStatic("_EnableBadging", currentActivity, enable);
 		}
 		/// <summary>

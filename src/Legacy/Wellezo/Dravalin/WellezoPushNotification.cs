@@ -166,11 +166,11 @@ using System.Collections.Generic;
 		/// The ADM bridge is given only the callback key; senderId is not passed on.
 		/// </summary>
 		private static void _RegisterForADM(string senderId, string callbackKey) {
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoADMManagerBridge.CallStatic("_RegisterForADM", currentActivity, callbackKey);
 		}
 		private static void _RegisterForGCM(string senderId, string callbackKey) {
-			JavaVM.AttachCurrentThread();
+			UnityEngine.AndroidJNI.AttachCurrentThread();
 			WellezoGCMManagerBridge.CallStatic("_RegisterForGCM", currentActivity, senderId, callbackKey);
 		}
 		public static void RegisterForLocalNotifications() {
