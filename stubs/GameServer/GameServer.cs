@@ -95,10 +95,6 @@ public class GameServer : IDisposable
 		{
 			seen.Body = reader.ReadToEnd();
 		}
-		lock (mRequests)
-		{
-			mRequests.Add(seen);
-		}
 		Console.WriteLine(seen.Method + " " + seen.Path + seen.Query + " " + seen.Body);
 
 		int status = 200;
@@ -117,6 +113,11 @@ public class GameServer : IDisposable
 		context.Response.ContentType = "application/json";
 		context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 		context.Response.Close();
+		// A request counts as seen once it is answered, so a test that ends on it leaves no answer in flight.
+		lock (mRequests)
+		{
+			mRequests.Add(seen);
+		}
 	}
 
 	private JsonNode Reply(string key)
