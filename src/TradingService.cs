@@ -405,9 +405,8 @@ public class TradingService
 		List<TradingOffer> offers = null;
 		if (!_cacheData.zidToOfferList.TryGetValue(zid, out offers))
 		{
-			List<TradingOffer> newOffersList = new List<TradingOffer>(0);
-			_cacheData.zidToOfferList[zid] = newOffersList;
-			offers = newOffersList;
+			offers = new List<TradingOffer>(0);
+			_cacheData.zidToOfferList[zid] = offers;
 		}
 		return offers;
 	}
@@ -606,7 +605,7 @@ public class TradingService
 			List<TradingOffer> offers = null;
 
 			// The callback receives null offers when no player data came back.
-			if (users != null && users.Count > 0 && users.Count >= 1)
+			if (users != null && users.Count > 0)
 				offers = users[zid];
 			
 			onSuccess(zid, offers);
@@ -620,7 +619,7 @@ public class TradingService
 
 		Dictionary<string, object> zidsPostData = new Dictionary<string, object>();
 
-		zidsPostData[SEARCH_QUERY_KEY] = (search.QueryId);
+		zidsPostData[SEARCH_QUERY_KEY] = search.QueryId;
 		Dictionary<string, object> queryParams = search.GetParams();
 		zidsPostData["params"] = queryParams;
 

@@ -30,8 +30,7 @@ namespace Legacy.Wellezo.Dravalin {
 
             List<T> result = new List<T>();
             foreach (var item in json) {
-                T loadJson;
-                loadJson = new T();
+                T loadJson = new T();
                 if (!loadJson.LoadJson(item)) {
                     // One failing entry discards the whole list, so callers never get a partial
                     // list.

@@ -195,7 +195,7 @@ namespace Legacy.Wellezo.Dravalin {
 				}
 				builder.AppendFormat("{0}={1}", HTTP.URL.Encode(kvp.Key), HTTP.URL.Encode(kvp.Value));
 			}
-			return WellezoConvert.ToStringInvariant(builder);
+			return builder.ToString();
 		}
 
 		/// <summary>
@@ -275,7 +275,7 @@ namespace Legacy.Wellezo.Dravalin {
 				}
 				escaped.Append(c);
 			}
-			return WellezoConvert.ToStringInvariant(escaped);
+			return escaped.ToString();
 		}
 
 		/// <summary>

@@ -101,7 +101,7 @@ namespace Legacy.Wellezo.Dravalin
 				} else {
 					// Whatever shape Data has, it is flattened into a string before it reaches the
 					// callback.
-					string experimentResult = (string) (WellezoConvert.ToStringInvariant(response.Data));
+					string experimentResult = WellezoConvert.ToStringInvariant(response.Data);
 					if(callback != null) {
 						callback(experimentResult, null);
 					}
@@ -158,7 +158,7 @@ namespace Legacy.Wellezo.Dravalin
 					}
 					return;
 				} else {
-					string experimentResult = (string) (WellezoConvert.ToStringInvariant(response.Data));
+					string experimentResult = WellezoConvert.ToStringInvariant(response.Data);
 					
 					if(callback != null) {
 						callback(experimentResult, null);
@@ -261,7 +261,7 @@ namespace Legacy.Wellezo.Dravalin
 					}
 					return;
 				} else {
-					string experimentExists = (string) (WellezoConvert.ToStringInvariant(response.Data));
+					string experimentExists = WellezoConvert.ToStringInvariant(response.Data);
 										
 					if(callback != null) {
 						callback(experimentExists, null);
@@ -311,7 +311,7 @@ namespace Legacy.Wellezo.Dravalin
 					}
 					return;
 				} else {
-					string experimentLogGoalResult = (string) (WellezoConvert.ToStringInvariant(response.Data));
+					string experimentLogGoalResult = WellezoConvert.ToStringInvariant(response.Data);
 										
 					if(callback != null) {
 						callback(experimentLogGoalResult, null);
@@ -359,7 +359,7 @@ namespace Legacy.Wellezo.Dravalin
 					// a string; any other shape is converted through ToStringInvariant.
 					string experimentLogGoalResult = response.Data as Dictionary<string, System.Object> != null ? 
                         ZMiniJSON.Json.Serialize ((Dictionary<string, System.Object>)response.Data) : 
-                        (string) (WellezoConvert.ToStringInvariant(response.Data));
+                        WellezoConvert.ToStringInvariant(response.Data);
 
 					if(callback != null) {
 						callback(experimentLogGoalResult, null);
@@ -407,7 +407,7 @@ namespace Legacy.Wellezo.Dravalin
 					}
 					return;
 				} else {
-					string experimentGetDate = (string) (WellezoConvert.ToStringInvariant(response.Data));
+					string experimentGetDate = WellezoConvert.ToStringInvariant(response.Data);
 
 					if(callback != null) {
 						callback(experimentGetDate, null);

@@ -789,7 +789,7 @@ public class WellezoMiSocial
     }
     else
     {
-      interfce.ReportProgress(commonId, (float)claimedProgress, (float)newProgress);
+      interfce.ReportProgress(commonId, claimedProgress, newProgress);
       pairs[commonId] = newProgress;
       if (callback != null)
       {
@@ -1029,9 +1029,9 @@ public class WellezoMiSocial
                   continue;
               }
               object val;
-              // The reply is looked up under the key made from the number 18, and only string or
-              // long values are accepted as the zid.
-              if (zidb.TryGetValue(WellezoConvert.ToStringInvariant(18), out val))
+              // The reply is looked up under the key "18", and only string or long values are
+              // accepted as the zid.
+              if (zidb.TryGetValue("18", out val))
               {
                   if(val is string || val is long)
                   {
@@ -1232,7 +1232,7 @@ public class WellezoMiSocial
       {
           // Keys are saved as enum names by the serializer. An unknown name makes Enum.Parse
           // throw, which aborts loading the rest.
-          ZDKSNID snn = (ZDKSNID)(int)Enum.Parse(typeof(ZDKSNID),snndata.Key);
+          ZDKSNID snn = (ZDKSNID)Enum.Parse(typeof(ZDKSNID),snndata.Key);
           Dictionary<string, string> zidMap = null;
           if (!sZidMap.TryGetValue(snn, out zidMap))
           {

@@ -179,8 +179,7 @@ namespace Legacy.Wellezo.Dravalin
                     return;
                 }
 
-                bool canConnect = false;
-                canConnect = true;
+                bool canConnect = true;
 
                 string loggedOutId = Preferences.GetString("googlePlayLoggedOutId", string.Empty);
                 string snuid = Social.localUser.id;

@@ -84,8 +84,7 @@ namespace Legacy.Wellezo.Dravalin
                 DapiClientV2 dapi = DapiClientV2.Singleton;
                 dapi.SetToPublic();
 
-                string callType = "account.getOrMigrateAndLogin";
-                dapi.CallImmediate(callType, pos, (DapiResponse response) =>
+                dapi.CallImmediate(WellezoConstants.kAccounGetOrMigrateAndLogin, pos, (DapiResponse response) =>
                 {
                     dapi.SetToUserContext(backup);
 

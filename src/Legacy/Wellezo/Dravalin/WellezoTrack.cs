@@ -56,7 +56,7 @@ namespace Legacy.Wellezo.Dravalin
 		
 		public static bool IsInitialized
 		{
-			get { return (instance != null)?true:false; }
+			get { return instance != null; }
 		}
 		
 		public event WellezoTrackCallHandler OnTrackCall
@@ -84,7 +84,7 @@ namespace Legacy.Wellezo.Dravalin
 		                                  string category,
 		                                  float clientSideSampleRate)
 		{
-			MakeTrackCallWithName(name, arguments, category, clientSideSampleRate, (WellezoTrackResponseHandler)null);
+			MakeTrackCallWithName(name, arguments, category, clientSideSampleRate, null);
 		}
 		
 		public void MakeTrackCallWithName(string name,
@@ -718,9 +718,9 @@ namespace Legacy.Wellezo.Dravalin
 				return;
 			}
 			
-			// Provider values above 10 are dropped. Values that match no case below are sent
+			// Provider values after TMobile are dropped. Values that match no case below are sent
 			// without a provider key.
-			if ((int)provider > 10) {
+			if (provider > WellezoTrackPaymentProvider.WellezoTrackPaymentProviderTMobile) {
 				return;
 			}
 			
@@ -869,8 +869,7 @@ namespace Legacy.Wellezo.Dravalin
 					else {
 						if (callback != null) 
 						{
-							string encr = WellezoConvert.ToStringInvariant(r.Data);
-							callback(trackName, encr, null);
+							callback(trackName, WellezoConvert.ToStringInvariant(r.Data), null);
 						}
 					}
 				};
