@@ -2,15 +2,14 @@ namespace Legacy.Wellezo.Dravalin
 {
 		using System;
 using System.Collections.Generic;
-using System.Collections.Generic;
 
 	/// <summary>
 	/// One queued service call: a method name, its arguments, a category and a callback, plus retry
 	/// state.
 	/// </summary>
-	public class DapiCallV2 : Object {
+	public class DapiCallV2 {
 
-		public DapiCallV2(string methodName, System.Collections.Generic.Dictionary<string, object> arguments, string category, DapiResponseCallback callback) {
+		public DapiCallV2(string methodName, Dictionary<string, object> arguments, string category, DapiResponseCallback callback) {
 			MethodName = methodName;
 			Arguments = arguments;
 			Category = category;
@@ -20,7 +19,7 @@ using System.Collections.Generic;
 		}
 
 		public string MethodName { get; protected set; }
-		public System.Collections.Generic.Dictionary<string, object> Arguments { get; protected set;}
+		public Dictionary<string, object> Arguments { get; protected set;}
 		public DapiResponseCallback Callback { get; protected set;}
 		
 		public string Category { get; set;}

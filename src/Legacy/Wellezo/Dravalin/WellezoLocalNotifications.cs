@@ -2,13 +2,12 @@ namespace Legacy.Wellezo.Dravalin
 {
 		using System;
 using System.Collections.Generic;
-using System.Collections.Generic;
 
 	/// <summary>
 	/// Static wrapper over the Android local-notification bridge; the private constructor keeps it
 	/// from being instantiated.
 	/// </summary>
-	public class WellezoLocalNotifications : Object {
+	public class WellezoLocalNotifications {
 
 		private WellezoLocalNotifications() {
 		}
@@ -29,9 +28,9 @@ using System.Collections.Generic;
 			public string groupName;
 			public string ticker;
 			public string id;
-			public System.Collections.Generic.Dictionary<string, string> userInfo;
+			public Dictionary<string, string> userInfo;
 			public string ToJson() {
-				return Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(ToDictionary());
+				return ZMiniJSON.Json.Serialize(ToDictionary());
 			}
 			/// <summary>
 			/// Only non-empty fields are written, so an unset field is absent from the JSON rather
@@ -39,7 +38,7 @@ using System.Collections.Generic;
 			/// repeatCalendar, alertAction and applicationIconBadgeNumber are never written, so
 			/// setting them has no effect on the queued notification.
 			/// </summary>
-			public System.Collections.Generic.Dictionary<string, object> ToDictionary() {
+			public Dictionary<string, object> ToDictionary() {
 				Dictionary<string, object> result = new Dictionary<string, object>();
 				result.Add(LocalNotificationKeys.kHasAction, WellezoConvert.ToStringInvariant(hasAction));
 				if (!string.IsNullOrEmpty(firedateunixts)) {

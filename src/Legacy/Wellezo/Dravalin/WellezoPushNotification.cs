@@ -2,13 +2,12 @@ namespace Legacy.Wellezo.Dravalin
 {
 		using System;
 using System.Collections.Generic;
-using System.Collections.Generic;
 
 	/// <summary>
 	/// Registers this device for GCM or ADM push and sends push messages to other players through
 	/// the messaging service or the localization service.
 	/// </summary>
-	public class WellezoPushNotification : Object {
+	public class WellezoPushNotification {
 
 		public static string ServiceUrl = "https://api.messaging-service.example/messaging/v1";
 
@@ -33,17 +32,17 @@ using System.Collections.Generic;
 			public bool isLocalized;
 			public string localeString;
 			public bool sandbox;
-			public System.Collections.Generic.Dictionary<string, string> appData;
-			public System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>> meta;
+			public Dictionary<string, string> appData;
+			public Dictionary<string, Dictionary<string, Dictionary<string, string>>> meta;
 			public string badgeCount;
 			public string sound;
-			public System.Collections.Generic.Dictionary<string, string> vars;
+			public Dictionary<string, string> vars;
 			public string title;
 			public string type;
 			public string transportwindows;
 			public string transportwp8;
 			public int templateID;
-			public System.Collections.Generic.Dictionary<string, object> GetParamsDictionary() {
+			public Dictionary<string, object> GetParamsDictionary() {
 				Dictionary<string, object> result = new Dictionary<string, object>();
 				result.Add("contents", message);
 				result.Add("subject", title);
@@ -55,7 +54,7 @@ using System.Collections.Generic;
 			/// appData at most once, and only when appData is non-null, so every platform body
 			/// points to the same appData instance.
 			/// </summary>
-			private System.Collections.Generic.Dictionary<string, object> GetCommonMessageBody() {
+			private Dictionary<string, object> GetCommonMessageBody() {
 				Dictionary<string, object> body = new Dictionary<string, object>();
 				if (!string.IsNullOrEmpty(badgeCount)) {
 					body.Add(PushNotificationKeys.kBadgeCount, badgeCount);
@@ -77,7 +76,7 @@ using System.Collections.Generic;
 			/// GetLocalizedPushNotificationToZidPayload. With an empty message no platform gets a
 			/// message key, but windows still gets type.
 			/// </summary>
-			public System.Collections.Generic.Dictionary<string, object> ToDictionary() {
+			public Dictionary<string, object> ToDictionary() {
 				Dictionary<string, object> result = new Dictionary<string, object>();
 				Dictionary<string, object> iosBody = GetCommonMessageBody();
 				Dictionary<string, object> androidBody = GetCommonMessageBody();
@@ -94,9 +93,9 @@ using System.Collections.Generic;
 						androidBody.Add(PushNotificationKeys.kMessage, message);
 						wp8Toast.Add(PushNotificationKeys.kWindowsText1, WellezoConstants.gameTitle);
 						wp8Toast.Add(PushNotificationKeys.kWindowsText2, message);
-						string wp8Json = Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(wp8Toast);
+						string wp8Json = ZMiniJSON.Json.Serialize(wp8Toast);
 						// The title and message go into this JSON text as escaped JSON strings.
-						string toastJson = "{\"visual\":{\"binding\":{\"_attribute\":{\"template\":\"ToastText02\"}, \"text1\":{\"_attribute\":{\"id\":\"1\"},\"_value\":" + Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(title ?? string.Empty) + "}, \"text2\":{\"_attribute\":{\"id\":\"2\"}, \"_value\":" + Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(message) + "}}}}";
+						string toastJson = "{\"visual\":{\"binding\":{\"_attribute\":{\"template\":\"ToastText02\"}, \"text1\":{\"_attribute\":{\"id\":\"1\"},\"_value\":" + ZMiniJSON.Json.Serialize(title ?? string.Empty) + "}, \"text2\":{\"_attribute\":{\"id\":\"2\"}, \"_value\":" + ZMiniJSON.Json.Serialize(message) + "}}}}";
 						mpnsMessage.Add(PushNotificationKeys.kMessage, wp8Json);
 						wnsMessage.Add(PushNotificationKeys.kMessage, toastJson);
 						windowsBody.Add(PushNotificationKeys.kTransportWP8, mpnsMessage);
@@ -247,7 +246,7 @@ using System.Collections.Generic;
 			// A PUT to channel/pn/id/{zid} on the messaging service, so the device is registered
 			// under the session zid. The return value is the debug text kept for inspection.
 			DBG_PUSH_DBG_REGISTER_STR = ServiceCallJson("PUT", path, body, false, (HTTP.Request request) => {
-				CommonCallback<Legacy.Wellezo.Dravalin.LeaderboardsV2Model.GenericDataModel>(request, (LeaderboardsV2.CallbackArgs<Legacy.Wellezo.Dravalin.LeaderboardsV2Model.GenericDataModel> args) => {
+				CommonCallback<LeaderboardsV2Model.GenericDataModel>(request, (LeaderboardsV2.CallbackArgs<LeaderboardsV2Model.GenericDataModel> args) => {
 					if (callback == null) {
 						return;
 					}
@@ -288,7 +287,7 @@ using System.Collections.Generic;
 		/// Authorization header, and "~return" goes into params.contents. A null replacements or
 		/// objects dictionary throws in the foreach. eventType is unused.
 		/// </summary>
-		public static System.Collections.Generic.Dictionary<string, object> GetLocalizedPushNotificationToZidPayload(long zid, int eventType, PushNotification pushNotification, string locale, string package, string key, System.Collections.Generic.Dictionary<string, object> replacements, System.Collections.Generic.Dictionary<string, object> objects) {
+		public static Dictionary<string, object> GetLocalizedPushNotificationToZidPayload(long zid, int eventType, PushNotification pushNotification, string locale, string package, string key, Dictionary<string, object> replacements, Dictionary<string, object> objects) {
 			if (DapiClientV2.Singleton == null || DapiClientV2.Singleton.CurrentSessionObject == null) {
 				return null;
 			}
@@ -347,11 +346,11 @@ using System.Collections.Generic;
 		/// <summary>
 		/// Without a session nothing is sent and the callback never runs.
 		/// </summary>
-		public static void SendPushNotificationToZidThroughLocalization(long zid, int eventType, PushNotification pushNotification, string locale, string package, string key, System.Collections.Generic.Dictionary<string, object> replacements, System.Collections.Generic.Dictionary<string, object> objects, LeaderboardsV2.Callback<Legacy.Wellezo.Dravalin.LeaderboardsV2Model.GenericDataModel> callback) {
+		public static void SendPushNotificationToZidThroughLocalization(long zid, int eventType, PushNotification pushNotification, string locale, string package, string key, Dictionary<string, object> replacements, Dictionary<string, object> objects, LeaderboardsV2.Callback<LeaderboardsV2Model.GenericDataModel> callback) {
 			if (DapiClientV2.Singleton != null && DapiClientV2.Singleton.CurrentSessionObject != null) {
 				Dictionary<string, object> payload = GetLocalizedPushNotificationToZidPayload(zid, eventType, pushNotification, locale, package, key, replacements, objects);
 				ServiceCallJson("POST", string.Empty, payload, true, (HTTP.Request request) => {
-					CommonCallback<Legacy.Wellezo.Dravalin.LeaderboardsV2Model.GenericDataModel>(request, callback);
+					CommonCallback<LeaderboardsV2Model.GenericDataModel>(request, callback);
 				});
 			}
 		}
@@ -359,44 +358,44 @@ using System.Collections.Generic;
 		// @brief SendPushNotificationToZid
 		// @discussion This is a method to send push notifications
 		// to a players zid
-		public static void SendPushNotificationToZid(long zid, int eventType, PushNotification pushNotification, LeaderboardsV2.Callback<Legacy.Wellezo.Dravalin.LeaderboardsV2Model.GenericDataModel> callback) {
+		public static void SendPushNotificationToZid(long zid, int eventType, PushNotification pushNotification, LeaderboardsV2.Callback<LeaderboardsV2Model.GenericDataModel> callback) {
 			if (DapiClientV2.Singleton != null && DapiClientV2.Singleton.CurrentSessionObject != null) {
 				Dictionary<string, object> payload = new Dictionary<string, object>();
 				payload.Add("locale", pushNotification.localeString);
 				payload.Add("params", pushNotification.GetParamsDictionary());
 				payload.Add("template_id", pushNotification.templateID);
 				ServiceCallJson("POST", string.Format("channel/pn/id/{0}/send", zid), payload, false, (HTTP.Request request) => {
-					CommonCallback<Legacy.Wellezo.Dravalin.LeaderboardsV2Model.GenericDataModel>(request, callback);
+					CommonCallback<LeaderboardsV2Model.GenericDataModel>(request, callback);
 				});
 			}
 		}
 		
 		
 		// dapi service call helpers below this line ---------
-		private static Legacy.Wellezo.Dravalin.LeaderboardsV2Model.ResponseContainer<T> ParseResponseContainer<T>(HTTP.Request request) where T : ILoadJson, new() {
+		private static LeaderboardsV2Model.ResponseContainer<T> ParseResponseContainer<T>(HTTP.Request request) where T : ILoadJson, new() {
 			pnresponse = request.response != null ? request.response.Text : null;
 			if (request.response == null || string.IsNullOrEmpty(request.response.Text)) {
-				Legacy.Wellezo.Dravalin.LeaderboardsV2Model.ResponseContainer<T> empty = new Legacy.Wellezo.Dravalin.LeaderboardsV2Model.ResponseContainer<T>();
+				LeaderboardsV2Model.ResponseContainer<T> empty = new LeaderboardsV2Model.ResponseContainer<T>();
 				// A missing or empty response becomes a container with status "1", so callers
 				// always get a container and never null.
 				empty.StatusCode = "1";
 				return empty;
 			}
-			return Legacy.Wellezo.Dravalin.LeaderboardsV2Model.ResponseContainer<T>.FromJson(request.response.Text);
+			return LeaderboardsV2Model.ResponseContainer<T>.FromJson(request.response.Text);
 		}
 		/// <summary>
 		/// silentFailures is accepted but not used.
 		/// </summary>
 		private static void CommonCallback<T>(HTTP.Request request, LeaderboardsV2.Callback<T> callback, params LeaderboardsV2.ResultCode[] silentFailures) where T : ILoadJson, new() {
 			UnityEngine.Debug.Log("PN callback: " + (request.response != null ? request.response.Text : "null"));
-			Legacy.Wellezo.Dravalin.LeaderboardsV2Model.ResponseContainer<T> container = ParseResponseContainer<T>(request);
+			LeaderboardsV2Model.ResponseContainer<T> container = ParseResponseContainer<T>(request);
 			LeaderboardsV2.CallbackArgs<T> args = new LeaderboardsV2.CallbackArgs<T>(request, container);
 			if (callback != null) {
 				callback(args);
 			}
 		}
-		private static string ServiceCallJson(string method, string pathAndQuery, System.Collections.IDictionary payload, bool throughLocalization, System.Action<HTTP.Request> callback) {
-			string json = payload == null ? null : Legacy.Wellezo.Dravalin.ZMiniJSON.Json.Serialize(payload);
+		private static string ServiceCallJson(string method, string pathAndQuery, System.Collections.IDictionary payload, bool throughLocalization, Action<HTTP.Request> callback) {
+			string json = payload == null ? null : ZMiniJSON.Json.Serialize(payload);
 			return ServiceCall(method, pathAndQuery, json, throughLocalization, callback);
 		}
 		/// <summary>
@@ -405,7 +404,7 @@ using System.Collections.Generic;
 		/// here or this throws. With no session the callback runs at once on a request that was
 		/// never sent, and this returns "".
 		/// </summary>
-		private static string ServiceCall(string method, string pathAndQuery, string payload, bool throughLocalization, System.Action<HTTP.Request> callback) {
+		private static string ServiceCall(string method, string pathAndQuery, string payload, bool throughLocalization, Action<HTTP.Request> callback) {
 			string url;
 			if (!throughLocalization) {
 				url = string.Format("{0}/app/{1}/{2}", ServiceUrl, WellezoConstants.AppId, pathAndQuery);
