@@ -128,7 +128,7 @@ public class CombineChildren : MonoBehaviour {
 		}
 
 		// assign material indexes and total meshes in materials
-		int materialIndex2 = 0;
+		int targetIndex = 0;
 		int meshCounts = 0;
 		
 		// Submesh indices follow the dictionary's enumeration order, and the material list below
@@ -139,10 +139,10 @@ public class CombineChildren : MonoBehaviour {
 			
 			foreach(MeshCombineUtility.MeshInstance instance in pair.Value)
 			{
-				instance.targetSubMeshIndex = materialIndex2;
+				instance.targetSubMeshIndex = targetIndex;
 			}
 			
-			materialIndex2++;
+			targetIndex++;
 		}
 		
 		// create mesh

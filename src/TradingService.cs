@@ -617,11 +617,11 @@ public class TradingService
 		string url = string.Format(SEARCH_URL, WellezoConstants.AppId);
 		string verb = VERB_POST;
 
-		Dictionary<string, object> zidsPostData = new Dictionary<string, object>();
+		Dictionary<string, object> searchPostData = new Dictionary<string, object>();
 
-		zidsPostData[SEARCH_QUERY_KEY] = search.QueryId;
+		searchPostData[SEARCH_QUERY_KEY] = search.QueryId;
 		Dictionary<string, object> queryParams = search.GetParams();
-		zidsPostData["params"] = queryParams;
+		searchPostData["params"] = queryParams;
 
 		// A page is processed until the search reports completion, even if results remain. A
 		// search that is not finished goes on with the search for the next page. Results are
@@ -673,7 +673,7 @@ public class TradingService
 			LogFailedResponse(response, "Search");
 		};
 
-		ZgCallHelper(url, verb, zidsPostData, success, failure);
+		ZgCallHelper(url, verb, searchPostData, success, failure);
 	}
 
 	private void WatchOffers(List<TradingOffer> offersToWatch)

@@ -357,12 +357,12 @@ namespace Legacy.Wellezo.Dravalin
 				} else {
 					// Dictionary responses are serialized to JSON so the callback always receives
 					// a string; any other shape is converted through ToStringInvariant.
-					string experimentLogGoalResult = response.Data as Dictionary<string, System.Object> != null ? 
+					string experimentMetaData = response.Data as Dictionary<string, System.Object> != null ? 
                         ZMiniJSON.Json.Serialize ((Dictionary<string, System.Object>)response.Data) : 
                         WellezoConvert.ToStringInvariant(response.Data);
 
 					if(callback != null) {
-						callback(experimentLogGoalResult, null);
+						callback(experimentMetaData, null);
 					}
 				}
 			});

@@ -1019,8 +1019,8 @@ public class WellezoMiSocial
               errCb();
               return;
           }
-          var zidMap2 = dresponse.Data as Dictionary<string, object>;
-          foreach (var u2z in zidMap2)
+          var uidReplies = dresponse.Data as Dictionary<string, object>;
+          foreach (var u2z in uidReplies)
           {
               string requested_uid = u2z.Key;
               Dictionary<string, object> zidb = u2z.Value as Dictionary<string, object>;

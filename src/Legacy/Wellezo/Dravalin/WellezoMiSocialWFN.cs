@@ -27,14 +27,14 @@ namespace Legacy.Wellezo.Dravalin
                 DapiClientV2 dapi = DapiClientV2.Singleton;
                 dapi.SetToPublic();
 
-                var pos = DapiClientV2.ParamsToHash(
+                var args = DapiClientV2.ParamsToHash(
                     "email", email,
                     "password", password,
                     "username", username,
                     "gwfExists", true);
-                pos.Add("appId", WellezoConstants.AppId != null ? WellezoConstants.AppId : String.Empty);
+                args.Add("appId", WellezoConstants.AppId != null ? WellezoConstants.AppId : String.Empty);
 
-                dapi.CallImmediate("account.createAndLogin", pos, (DapiResponse response) =>
+                dapi.CallImmediate("account.createAndLogin", args, (DapiResponse response) =>
                 {
                     dapi.SetToUserContext(backup);
 
@@ -69,10 +69,10 @@ namespace Legacy.Wellezo.Dravalin
                     return;
                 }
 
-                var pos = DapiClientV2.ParamsToHash(
+                var args = DapiClientV2.ParamsToHash(
                     "appId", WellezoConstants.AppId,
                     "password", password);
-                pos.Add("email", email);
+                args.Add("email", email);
 
                 WellezoUsersession backup = DapiClientV2.Singleton.CurrentSessionObject;
                 if (backup == null)
@@ -84,7 +84,7 @@ namespace Legacy.Wellezo.Dravalin
                 DapiClientV2 dapi = DapiClientV2.Singleton;
                 dapi.SetToPublic();
 
-                dapi.CallImmediate(WellezoConstants.kAccounGetOrMigrateAndLogin, pos, (DapiResponse response) =>
+                dapi.CallImmediate(WellezoConstants.kAccounGetOrMigrateAndLogin, args, (DapiResponse response) =>
                 {
                     dapi.SetToUserContext(backup);
 

@@ -631,9 +631,9 @@ namespace Legacy.Wellezo.Dravalin
 			// Copies args, so the caller's dictionary is untouched. A null args throws. Add throws
 			// if args already holds goodsName, or goodsType or goodsSubType for a type that maps
 			// to a string.
-			Dictionary<string, object> args2 = new Dictionary<string, object>(args);
+			Dictionary<string, object> goodsArgs = new Dictionary<string, object>(args);
 			
-			args2.Add("goodsName", name);
+			goodsArgs.Add("goodsName", name);
 			
 			string typeString = string.Empty;
 			switch (type) {
@@ -645,7 +645,7 @@ namespace Legacy.Wellezo.Dravalin
 				break;
 			}
 			if (typeString.Length > 0) {
-				args2.Add("goodsType", typeString);
+				goodsArgs.Add("goodsType", typeString);
 			}
 			
 			string subTypeString = string.Empty;
@@ -660,10 +660,10 @@ namespace Legacy.Wellezo.Dravalin
 				break;
 			}
 			if (subTypeString.Length > 0) {
-				args2.Add("goodsSubType", subTypeString);
+				goodsArgs.Add("goodsSubType", subTypeString);
 			}
 			
-			return args2;
+			return goodsArgs;
 		}
 		
 		public void LogGoodsPurchaseWithNameAndCustomTypes(string goodsName, string goodsType, string goodsSubType, Dictionary<string, object> optionalArgs, float clientSideSampleRate)
